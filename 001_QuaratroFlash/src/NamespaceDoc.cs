@@ -1,0 +1,7 @@
+namespace Quaratro.Flash {
+	/// <summary>
+	/// Holds only the namespace description.
+	/// </summary>
+	class NamespaceDoc {
+	}
+}
