@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Quaratro.Flash.Helpers;
-using ListViewTags = Quaratro.Flash.Helpers.Utilities.ListViewTags;
+using ListViewTags = Quaratro.Flash.Controls.ListViewTags;
 
 namespace Quaratro.Flash.Controls
 {

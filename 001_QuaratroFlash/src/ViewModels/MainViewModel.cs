@@ -14,6 +14,7 @@ using Quaratro.Flash.Views;
 using Quaratro.Framework.Core;
 using Quaratro.Framework.Logging;
 using Quaratro.Flash.Helpers;
+using Quaratro.Flash.Wireless;
 
 namespace Quaratro.Flash.ViewModels
 {

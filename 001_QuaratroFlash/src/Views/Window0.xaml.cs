@@ -91,9 +91,9 @@ namespace Quaratro.Flash.Views
                 bool isStartMinimized = Main.GetCommandLineParameter("minimized") != null;
                 // When starting minimized the taskbar button is kept only if the settings ask for
                 // it. Otherwise the tray icon takes its place.
-                ShowInTaskbar = !isStartMinimized || Settings.SettingsEngine.Settings.IsShowInTaskbarWhenMinimized;
-                Width = Settings.SettingsEngine.Settings.WindowWidth;
-                Height = Settings.SettingsEngine.Settings.WindowHeight;
+                ShowInTaskbar = !isStartMinimized || Flash.Settings.SettingsEngine.Settings.IsShowInTaskbarWhenMinimized;
+                Width = Flash.Settings.SettingsEngine.Settings.WindowWidth;
+                Height = Flash.Settings.SettingsEngine.Settings.WindowHeight;
                 if (isStartMinimized)
                 {
                     WindowState = WindowState.Minimized;
@@ -103,7 +103,7 @@ namespace Quaratro.Flash.Views
                 }
                 Main.MainWindow = this;
                 Main.MainFrame = frmMain;
-                Main.ModuleEngine = Settings.SettingsEngine.Settings.ModuleEngine;
+                Main.ModuleEngine = Flash.Settings.SettingsEngine.Settings.ModuleEngine;
             }
         }
 
@@ -141,7 +141,7 @@ namespace Quaratro.Flash.Views
         {
             // A restored window always shows in the taskbar. A minimized one shows only if the
             // settings ask for it.
-            ShowInTaskbar = WindowState != WindowState.Minimized || Settings.SettingsEngine.Settings.IsShowInTaskbarWhenMinimized;
+            ShowInTaskbar = WindowState != WindowState.Minimized || Flash.Settings.SettingsEngine.Settings.IsShowInTaskbarWhenMinimized;
             if (WindowState == WindowState.Minimized)
             {
                 DisplayEvent.Reset();

@@ -21,7 +21,7 @@ namespace Quaratro.Flash.Wireless
 		public Byte ActiveNetwork { get; internal set; }
 	}
 
-	public class WirelessQuantityReceivedEventArgs : EventArgs
+	public class QuantityReceivedEventArgs : EventArgs
 	{
 		public IQuantity Quantity { get; internal set; }
 	}

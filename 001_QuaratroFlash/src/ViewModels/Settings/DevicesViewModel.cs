@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
-using Quaratro.Flash.Commands;
 using Quaratro.Flash.Devices;
 using Quaratro.Flash.Properties;
 using Quaratro.Flash.Settings;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Windows.Controls;
 using System.Windows.Navigation;
 using Quaratro.Flash.Devices;
-using Quaratro.Flash.Settings.Model;
 using Quaratro.Flash.Wireless;
 using Quaratro.Wireless.PcDevice;
 using System.Windows.Input;

@@ -1,0 +1,28 @@
+// Part of a stand-in for the EMR contract library (the contract between the Flash program and
+// its EMR integration modules), written from its callers.
+using System;
+
+namespace Quaratro.EmrContract
+{
+    /// <summary>
+    /// Helpers on <see cref="IModule"/>.
+    /// </summary>
+    public static class ModuleExtensions
+    {
+        /// <summary>
+        /// The <see cref="EmrModuleAttribute"/> on the module's own class, or null when the class
+        /// has none.
+        /// </summary>
+        /// <exception cref="ArgumentNullException"><paramref name="module"/> is null.</exception>
+        public static EmrModuleAttribute GetEmrInterfaceAttribute(this IModule module)
+        {
+            if (module == null)
+            {
+                throw new ArgumentNullException(nameof(module));
+            }
+
+            return (EmrModuleAttribute)Attribute.GetCustomAttribute(
+                module.GetType(), typeof(EmrModuleAttribute), false);
+        }
+    }
+}
