@@ -7,6 +7,8 @@
 //   waiting <type> <serial number>                   a device waiting to register (learn mode)
 //   weight <type> <kg>                               a weight reading from a device of that type
 //   height <transmitter id> <metres>                 a height reading
+//   reset                                            the module resets, as when it is unplugged:
+//                                                    it must be initialized again
 // Blank lines and lines starting with # are ignored. Lines added to the file while the program
 // runs take effect at once; readings reach the program only when a device of that type is
 // registered in the active cell.
@@ -291,9 +293,12 @@ namespace Quaratro.Wireless.PcDevice
                 bool hasEvents;
                 lock (sync)
                 {
-                    foreach (var line in readNewLines())
+                    if (filePath != null)
                     {
-                        applyLine(line, true);
+                        foreach (var line in readNewLines())
+                        {
+                            applyLine(line, true);
+                        }
                     }
                     hasEvents = events.Count > 0;
                 }
@@ -364,6 +369,13 @@ namespace Quaratro.Wireless.PcDevice
                         {
                             var metres = double.Parse(words[2], CultureInfo.InvariantCulture);
                             enqueue(WIRELESS_EVENT.WE_HEIGHT, new HeightReading(Math.Round(metres, 3), byte.Parse(words[1], CultureInfo.InvariantCulture)));
+                        }
+                        break;
+                    case "reset":
+                        if (isLive)
+                        {
+                            filePath = null;
+                            enqueue(WIRELESS_EVENT.WE_INTERNAL_EVENT, INTERNAL_WIRELESS_EVENT.WE_DEVICE_RESET);
                         }
                         break;
                     default:

@@ -117,8 +117,12 @@ namespace Quaratro.Flash.Helpers
 
 			if (columns != null)
 			{
-				foreach (var column in columns.Columns.Where(column => Double.IsNaN(column.Width)))
+				// A test in the loop, not a lambda: the lambda would be kept in the class that holds
+				// all lambdas of Utilities, which then fails to load where WPF is missing (Mono).
+				foreach (var column in columns.Columns)
 				{
+					if (!Double.IsNaN(column.Width))
+						continue;
 					// Assigning the measured width and then NaN again makes WPF re-measure
 					// auto-sized columns; setting NaN alone would not change the value and so
 					// would not trigger a new layout.
