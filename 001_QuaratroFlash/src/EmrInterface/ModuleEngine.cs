@@ -174,8 +174,9 @@ namespace Quaratro.Flash.EmrInterface {
 			}
 			finally {
 				if(extractedFilePath != null) {
-					// clean up
-					Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(filePath)), true);
+					// clean up the package's own folder, right below ModulesFolder, at whatever depth the
+					// .sem.dll lay in the package
+					Directory.Delete(Path.Combine(ModulesFolder, filePath.Substring(ModulesFolder.Length).Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries)[0]), true);
 				}
 			}
 		}
