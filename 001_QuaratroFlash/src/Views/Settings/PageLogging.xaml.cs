@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Quaratro.Flash.Views.Settings {
+	/// <summary>
+	/// Interaction logic for PageLogging.xaml
+	/// </summary>
+	public partial class PageLogging : Page {
+
+		public PageLogging() {
+			InitializeComponent();
+		}
+
+	}
+}
