@@ -12,14 +12,15 @@ namespace Quaratro.Flash.Tests
 {
     /// <summary>
     /// Runs the serial line stand-in (stubs/SerialLine/serial-line) for one port: the program's end
-    /// is COM&lt;n&gt; in the current folder, the scale's end COM&lt;n&gt;.device, where Write puts bytes.
+    /// is COM&lt;n&gt; in the current folder, the scale's end the pipe COM&lt;n&gt;.device, where Write puts
+    /// bytes.
     /// </summary>
     internal sealed class SerialLine : IDisposable
     {
         private static readonly string folder = TestFolder.Create();
         private readonly Process process;
         private readonly FileStream device;
-        private readonly string[] links;
+        private readonly string[] files;
 
         static SerialLine()
         {
@@ -31,9 +32,9 @@ namespace Quaratro.Flash.Tests
         {
             var script = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/SerialLine/serial-line"));
             process = Process.Start(new ProcessStartInfo(script, port.ToString()) { WorkingDirectory = folder, UseShellExecute = false });
-            links = new[] { Path.Combine(folder, "COM" + port), Path.Combine(folder, "COM" + port + ".device") };
-            Wait.Until(() => File.Exists(links[0]) && File.Exists(links[1]));
-            device = new FileStream(links[1], FileMode.Open, FileAccess.Write);
+            files = new[] { Path.Combine(folder, "COM" + port), Path.Combine(folder, "COM" + port + ".device") };
+            Wait.Until(() => File.Exists(files[0]) && File.Exists(files[1]));
+            device = new FileStream(files[1], FileMode.Open, FileAccess.Write);
         }
 
         /// <summary>
@@ -57,7 +58,7 @@ namespace Quaratro.Flash.Tests
             if (!process.HasExited)
                 process.Kill();
             process.WaitForExit();
-            foreach (var link in links)
+            foreach (var link in files)
                 File.Delete(link);
         }
     }
