@@ -214,7 +214,12 @@ namespace Quaratro.Flash.Settings
 			}
 			set
 			{
+				// As for WirelessDevices, the selected devices are located again afterwards.
+				var scale = Scales.ElementAtOrDefault(SettingsEngine.Settings.SelectedScale);
+				var stadiometer = Stadiometers.ElementAtOrDefault(SettingsEngine.Settings.SelectedStadiometer);
 				Devices = new Devices.Devices(WirelessDevices.Union(value));
+				SelectedScale = Scales.ToList().FindIndex(d => d == scale);
+				SelectedStadiometer = Stadiometers.ToList().FindIndex(d => d == stadiometer);
 			}
 		}
 
