@@ -13,14 +13,8 @@ namespace Quaratro.EmrContract
         /// The <see cref="EmrModuleAttribute"/> on the module's own class, or null when the class
         /// has none.
         /// </summary>
-        /// <exception cref="ArgumentNullException"><paramref name="module"/> is null.</exception>
         public static EmrModuleAttribute GetEmrInterfaceAttribute(this IModule module)
         {
-            if (module == null)
-            {
-                throw new ArgumentNullException(nameof(module));
-            }
-
             return (EmrModuleAttribute)Attribute.GetCustomAttribute(
                 module.GetType(), typeof(EmrModuleAttribute), false);
         }

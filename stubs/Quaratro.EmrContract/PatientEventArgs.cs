@@ -13,19 +13,13 @@ namespace Quaratro.EmrContract
         /// <summary>
         /// Wraps a patient from the EMR.
         /// </summary>
-        /// <exception cref="ArgumentNullException"><paramref name="patient"/> is null.</exception>
         public PatientEventArgs(Patient patient)
         {
-            if (patient == null)
-            {
-                throw new ArgumentNullException(nameof(patient));
-            }
-
             Patient = patient;
         }
 
         /// <summary>
-        /// The patient; never null.
+        /// The patient.
         /// </summary>
         public Patient Patient { get; }
     }

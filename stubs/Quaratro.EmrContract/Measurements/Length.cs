@@ -12,20 +12,14 @@ namespace Quaratro.EmrContract.Measurements
     /// Texts read ('.' and ',' are both decimal marks, spaces are optional):
     /// feet and inches such as 5' 10 3/8", 5' 10 ⅜", 5'10.0", 5' 10" or 5'
     /// (inches under 12, the closing mark optional); inches alone such as 70.25";
-    /// or a number with an optional symbol "m" or "ft" (or "f"). A plain number is in metres,
-    /// or in feet when the unit given is <see cref="LengthUnit.FootInches"/>.
+    /// or a number with an optional symbol "m". A plain number is in metres, or in feet when the
+    /// unit given is <see cref="LengthUnit.FootInches"/>.
     /// </remarks>
     public class Length : IQuantity
     {
         private const decimal MetresPerInch = 0.0254m;
         private const int InchesPerFoot = 12;
         private const int EighthsPerInch = 8;
-
-        // Foot marks: ' ’ ‘ ′
-        private const string FootMarks = "'\u2019\u2018\u2032";
-
-        // Inch marks: " ” “ ″
-        private const string InchMarks = "\"\u201D\u201C\u2033";
 
         // One eighth to seven eighths of an inch: ⅛ ¼ ⅜ ½ ⅝ ¾ ⅞
         private const string EighthGlyphs = "\u215B\u00BC\u215C\u00BD\u215D\u00BE\u215E";
@@ -38,16 +32,16 @@ namespace Quaratro.EmrContract.Measurements
             + @"(?:\s*(?<glyph>[" + EighthGlyphs + @"])|\s+(?<numerator>[0-9]+)\s*/\s*(?<denominator>[0-9]+))?";
 
         private static readonly Regex FeetPattern = new Regex(
-            @"^\s*(?<feet>[0-9]+)\s*[" + FootMarks + @"]\s*(?:" + InchesPattern + @"\s*[" + InchMarks + @"]?)?\s*$",
+            @"^\s*(?<feet>[0-9]+)\s*'\s*(?:" + InchesPattern + @"\s*""?)?\s*$",
             RegexOptions.CultureInvariant);
 
         private static readonly Regex InchesOnlyPattern = new Regex(
-            @"^\s*" + InchesPattern + @"\s*[" + InchMarks + @"]\s*$",
+            @"^\s*" + InchesPattern + @"\s*""\s*$",
             RegexOptions.CultureInvariant);
 
         private static readonly Regex PlainPattern = new Regex(
-            @"^\s*(?<number>" + QuantityText.NumberPattern + @")\s*(?<symbol>m|ft|f)?\s*$",
-            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            @"^\s*(?<number>" + QuantityText.NumberPattern + @")\s*(?<metres>m)?\s*$",
+            RegexOptions.CultureInvariant);
 
         private readonly decimal metres;
 
@@ -55,44 +49,18 @@ namespace Quaratro.EmrContract.Measurements
         /// Reads a height; a plain number without a symbol is in <paramref name="unit"/>'s major
         /// unit (metres or feet).
         /// </summary>
-        /// <exception cref="ArgumentNullException"><paramref name="text"/> is null.</exception>
-        /// <exception cref="ArgumentOutOfRangeException"><paramref name="unit"/> is not a defined value.</exception>
         /// <exception cref="FormatException"><paramref name="text"/> cannot be read as a height.</exception>
         public Length(string text, LengthUnit unit)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException(nameof(text));
-            }
-
-            if (!Enum.IsDefined(typeof(LengthUnit), unit))
-            {
-                throw new ArgumentOutOfRangeException(nameof(unit), unit, "Unknown length unit.");
-            }
-
             metres = Read(text, unit);
         }
 
         /// <summary>
         /// A height of <paramref name="metres"/> metres.
         /// </summary>
-        /// <exception cref="ArgumentOutOfRangeException"><paramref name="metres"/> is negative,
-        /// not a number, infinite or too large.</exception>
         public Length(double metres)
         {
-            if (!(metres >= 0) || double.IsInfinity(metres))
-            {
-                throw new ArgumentOutOfRangeException(nameof(metres), metres, "A length must be a finite number of metres, zero or more.");
-            }
-
-            try
-            {
-                this.metres = (decimal)metres;
-            }
-            catch (OverflowException)
-            {
-                throw new ArgumentOutOfRangeException(nameof(metres), metres, "The length is too large.");
-            }
+            this.metres = (decimal)metres;
         }
 
         /// <summary>
@@ -112,12 +80,9 @@ namespace Quaratro.EmrContract.Measurements
         /// (rounded to the nearest eighth of an inch).
         /// </summary>
         /// <typeparam name="TUnit">Must be <see cref="LengthUnit"/>.</typeparam>
-        /// <exception cref="ArgumentException"><typeparamref name="TUnit"/> is not <see cref="LengthUnit"/>.</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="decimalSeparator"/> is null.</exception>
         public string ToString<TUnit>(string decimalSeparator, TUnit unit)
         {
-            var lengthUnit = QuantityText.CheckUnit<TUnit, LengthUnit>(decimalSeparator, unit, "length");
-            return Write(lengthUnit, decimalSeparator);
+            return Write((LengthUnit)(object)unit, decimalSeparator);
         }
 
         /// <summary>
@@ -130,40 +95,29 @@ namespace Quaratro.EmrContract.Measurements
 
         private static decimal Read(string text, LengthUnit unit)
         {
-            try
+            var match = FeetPattern.Match(text);
+            if (match.Success)
             {
-                var match = FeetPattern.Match(text);
-                if (match.Success)
+                decimal inches = ReadInches(text, match);
+                if (inches >= InchesPerFoot)
                 {
-                    decimal inches = ReadInches(text, match);
-                    if (inches >= InchesPerFoot)
-                    {
-                        throw NotReadable(text, "the inches after the feet must be less than 12");
-                    }
-
-                    return (QuantityText.ReadNumber(match.Groups["feet"].Value) * InchesPerFoot + inches) * MetresPerInch;
+                    throw NotReadable(text, "the inches after the feet must be less than 12");
                 }
 
-                match = InchesOnlyPattern.Match(text);
-                if (match.Success)
-                {
-                    return ReadInches(text, match) * MetresPerInch;
-                }
-
-                match = PlainPattern.Match(text);
-                if (match.Success)
-                {
-                    decimal number = QuantityText.ReadNumber(match.Groups["number"].Value);
-                    var symbol = match.Groups["symbol"];
-                    bool inFeet = symbol.Success
-                        ? char.ToLowerInvariant(symbol.Value[0]) == 'f'
-                        : unit == LengthUnit.FootInches;
-                    return inFeet ? number * InchesPerFoot * MetresPerInch : number;
-                }
+                return (QuantityText.ReadNumber(match.Groups["feet"].Value) * InchesPerFoot + inches) * MetresPerInch;
             }
-            catch (OverflowException)
+
+            match = InchesOnlyPattern.Match(text);
+            if (match.Success)
             {
-                throw NotReadable(text, "the number is too large");
+                return ReadInches(text, match) * MetresPerInch;
+            }
+
+            match = PlainPattern.Match(text);
+            if (match.Success)
+            {
+                decimal number = QuantityText.ReadNumber(match.Groups["number"].Value);
+                return unit == LengthUnit.FootInches && !match.Groups["metres"].Success ? number * InchesPerFoot * MetresPerInch : number;
             }
 
             throw NotReadable(

@@ -31,7 +31,6 @@ namespace Quaratro.EmrContract.Measurements
         /// <summary>
         /// Reads a weight; a text without a unit symbol is in kilograms.
         /// </summary>
-        /// <exception cref="ArgumentNullException"><paramref name="text"/> is null.</exception>
         /// <exception cref="FormatException"><paramref name="text"/> cannot be read as a weight.</exception>
         public Mass(string text)
             : this(text, MassUnit.Kg)
@@ -41,21 +40,9 @@ namespace Quaratro.EmrContract.Measurements
         /// <summary>
         /// Reads a weight; a text without a unit symbol is in <paramref name="unit"/>.
         /// </summary>
-        /// <exception cref="ArgumentNullException"><paramref name="text"/> is null.</exception>
-        /// <exception cref="ArgumentOutOfRangeException"><paramref name="unit"/> is not a defined value.</exception>
         /// <exception cref="FormatException"><paramref name="text"/> cannot be read as a weight.</exception>
         public Mass(string text, MassUnit unit)
         {
-            if (text == null)
-            {
-                throw new ArgumentNullException(nameof(text));
-            }
-
-            if (!Enum.IsDefined(typeof(MassUnit), unit))
-            {
-                throw new ArgumentOutOfRangeException(nameof(unit), unit, "Unknown mass unit.");
-            }
-
             kilograms = Read(text, unit);
         }
 
@@ -75,12 +62,9 @@ namespace Quaratro.EmrContract.Measurements
         /// with <paramref name="decimalSeparator"/> as the decimal mark.
         /// </summary>
         /// <typeparam name="TUnit">Must be <see cref="MassUnit"/>.</typeparam>
-        /// <exception cref="ArgumentException"><typeparamref name="TUnit"/> is not <see cref="MassUnit"/>.</exception>
-        /// <exception cref="ArgumentNullException"><paramref name="decimalSeparator"/> is null.</exception>
         public string ToString<TUnit>(string decimalSeparator, TUnit unit)
         {
-            var massUnit = QuantityText.CheckUnit<TUnit, MassUnit>(decimalSeparator, unit, "mass");
-            return Write(massUnit, decimalSeparator);
+            return Write((MassUnit)(object)unit, decimalSeparator);
         }
 
         /// <summary>
@@ -119,47 +103,40 @@ namespace Quaratro.EmrContract.Measurements
                 }
             }
 
-            try
+            if (match.Groups["major"].Success)
             {
-                if (match.Groups["major"].Success)
-                {
-                    decimal major = QuantityText.ReadNumber(match.Groups["major"].Value);
-                    decimal minor = QuantityText.ReadNumber(match.Groups["minor"].Value);
-                    switch (unit)
-                    {
-                        case MassUnit.Kg:
-                            throw NotReadable(text, "kilograms are written as a decimal number, without a colon");
-                        case MassUnit.Lbs:
-                            if (minor >= OuncesPerPound)
-                            {
-                                throw NotReadable(text, "the ounces after the colon must be less than 16");
-                            }
-
-                            return (major + minor / OuncesPerPound) * KilogramsPerPound;
-                        default:
-                            if (minor >= PoundsPerStone)
-                            {
-                                throw NotReadable(text, "the pounds after the colon must be less than 14");
-                            }
-
-                            return (major * PoundsPerStone + minor) * KilogramsPerPound;
-                    }
-                }
-
-                decimal number = QuantityText.ReadNumber(match.Groups["number"].Value);
+                decimal major = QuantityText.ReadNumber(match.Groups["major"].Value);
+                decimal minor = QuantityText.ReadNumber(match.Groups["minor"].Value);
                 switch (unit)
                 {
                     case MassUnit.Kg:
-                        return number;
+                        throw NotReadable(text, "kilograms are written as a decimal number, without a colon");
                     case MassUnit.Lbs:
-                        return number * KilogramsPerPound;
+                        if (minor >= OuncesPerPound)
+                        {
+                            throw NotReadable(text, "the ounces after the colon must be less than 16");
+                        }
+
+                        return (major + minor / OuncesPerPound) * KilogramsPerPound;
                     default:
-                        return number * PoundsPerStone * KilogramsPerPound;
+                        if (minor >= PoundsPerStone)
+                        {
+                            throw NotReadable(text, "the pounds after the colon must be less than 14");
+                        }
+
+                        return (major * PoundsPerStone + minor) * KilogramsPerPound;
                 }
             }
-            catch (OverflowException)
+
+            decimal number = QuantityText.ReadNumber(match.Groups["number"].Value);
+            switch (unit)
             {
-                throw NotReadable(text, "the number is too large");
+                case MassUnit.Kg:
+                    return number;
+                case MassUnit.Lbs:
+                    return number * KilogramsPerPound;
+                default:
+                    return number * PoundsPerStone * KilogramsPerPound;
             }
         }
 

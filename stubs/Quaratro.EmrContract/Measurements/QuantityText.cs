@@ -21,18 +21,9 @@ namespace Quaratro.EmrContract.Measurements
         /// <summary>
         /// Reads a text matched by <see cref="NumberPattern"/>.
         /// </summary>
-        /// <exception cref="OverflowException">The number does not fit in a decimal.</exception>
         internal static decimal ReadNumber(string text)
         {
-            decimal value;
-            if (!decimal.TryParse(text.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out value))
-            {
-                // The pattern only lets through digits with at most one decimal mark, so the
-                // only way left to fail is a number too large.
-                throw new OverflowException("The number " + text + " is too large.");
-            }
-
-            return value;
+            return decimal.Parse(text.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -50,38 +41,6 @@ namespace Quaratro.EmrContract.Measurements
         internal static string Write(decimal value, string format, string decimalSeparator)
         {
             return value.ToString(format, CultureInfo.InvariantCulture).Replace(".", decimalSeparator);
-        }
-
-        /// <summary>
-        /// Checks the arguments common to every IQuantity.ToString&lt;TUnit&gt; and gives the unit
-        /// as <typeparamref name="TExpected"/>.
-        /// </summary>
-        internal static TExpected CheckUnit<TUnit, TExpected>(string decimalSeparator, TUnit unit, string quantityName)
-        {
-            if (decimalSeparator == null)
-            {
-                throw new ArgumentNullException(nameof(decimalSeparator));
-            }
-
-            if (typeof(TUnit) != typeof(TExpected))
-            {
-                throw new ArgumentException(
-                    string.Format(
-                        CultureInfo.InvariantCulture,
-                        "A {0} is shown in a {1}, not in a {2}.",
-                        quantityName,
-                        typeof(TExpected).Name,
-                        typeof(TUnit).Name),
-                    nameof(unit));
-            }
-
-            var expected = (TExpected)(object)unit;
-            if (!Enum.IsDefined(typeof(TExpected), expected))
-            {
-                throw new ArgumentOutOfRangeException(nameof(unit), expected, "Unknown " + typeof(TExpected).Name + ".");
-            }
-
-            return expected;
         }
     }
 }
