@@ -1,5 +1,4 @@
 // Part of the stand-in for Enterprise Library Logging, written from its callers.
-using System;
 
 namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 {
@@ -10,10 +9,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
     {
         public ConfigurationSectionData Clone(ConfigurationSectionData section)
         {
-            if (section == null)
-            {
-                throw new ArgumentNullException("section");
-            }
             return (ConfigurationSectionData)section.Clone();
         }
     }

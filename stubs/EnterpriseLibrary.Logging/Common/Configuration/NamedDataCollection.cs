@@ -23,10 +23,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
         /// </summary>
         public void Add(T item)
         {
-            if (item == null)
-            {
-                throw new ArgumentNullException("item");
-            }
             if (Contains(item.Name))
             {
                 throw new ArgumentException("An entry named \"" + item.Name + "\" already exists.", "item");

@@ -1,6 +1,5 @@
 // Part of the stand-in for Enterprise Library Logging, written from its callers.
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -60,12 +59,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
                         return null;
                     }
                     fileName = sourceFile;
-                    element = Parse(text, sourceFile).Root;
-                    if (element.Name.LocalName != sectionName)
-                    {
-                        throw new ConfigurationErrorsException(
-                            "The root element must be '" + sectionName + "'.", sourceFile, 0);
-                    }
+                    element = XDocument.Parse(text).Root;
                 }
                 return LoggingSettingsXml.Read(element, fileName);
             }
@@ -73,10 +67,6 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
 
         public void Add(string sectionName, ConfigurationSectionData configurationSection)
         {
-            if (configurationSection == null)
-            {
-                throw new ArgumentNullException("configurationSection");
-            }
             var sectionXml = configurationSection.ToXml(sectionName);
             lock (FileLock)
             {
@@ -145,19 +135,7 @@ namespace Microsoft.Practices.EnterpriseLibrary.Common.Configuration
             {
                 return null;
             }
-            return Parse(File.ReadAllText(configurationFile), configurationFile);
-        }
-
-        private static XDocument Parse(string text, string fileName)
-        {
-            try
-            {
-                return XDocument.Parse(text, LoadOptions.PreserveWhitespace | LoadOptions.SetLineInfo);
-            }
-            catch (XmlException ex)
-            {
-                throw new ConfigurationErrorsException(ex.Message, ex, fileName, ex.LineNumber);
-            }
+            return XDocument.Parse(File.ReadAllText(configurationFile), LoadOptions.PreserveWhitespace);
         }
 
         private static XElement FindSection(XDocument document, string sectionName)
