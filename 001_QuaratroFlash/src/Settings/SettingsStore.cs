@@ -191,14 +191,8 @@ namespace Quaratro.Flash.Settings
 			}
 			set
 			{
-				// The selected devices are captured before the list is replaced and located again
-				// afterwards. A device that is gone gives -1.
-				var scale = Scales.ElementAtOrDefault(SettingsEngine.Settings.SelectedScale);
-				var stadiometer = Stadiometers.ElementAtOrDefault(SettingsEngine.Settings.SelectedStadiometer);
 				// COM devices are kept. Union drops duplicates by Device equality.
-				Devices = new Devices.Devices(ComDevices.Union(value));
-				SelectedScale = Scales.ToList().FindIndex(d => d == scale);
-				SelectedStadiometer = Stadiometers.ToList().FindIndex(d => d == stadiometer);
+				replaceDevices(ComDevices.Union(value));
 			}
 		}
 
@@ -214,13 +208,21 @@ namespace Quaratro.Flash.Settings
 			}
 			set
 			{
-				// As for WirelessDevices, the selected devices are located again afterwards.
-				var scale = Scales.ElementAtOrDefault(SettingsEngine.Settings.SelectedScale);
-				var stadiometer = Stadiometers.ElementAtOrDefault(SettingsEngine.Settings.SelectedStadiometer);
-				Devices = new Devices.Devices(WirelessDevices.Union(value));
-				SelectedScale = Scales.ToList().FindIndex(d => d == scale);
-				SelectedStadiometer = Stadiometers.ToList().FindIndex(d => d == stadiometer);
+				replaceDevices(WirelessDevices.Union(value));
 			}
+		}
+
+		/// <summary>
+		/// The selected devices are captured before the list is replaced and located again
+		/// afterwards. A device that is gone gives -1.
+		/// </summary>
+		void replaceDevices(IEnumerable<Device> devices)
+		{
+			var scale = Scales.ElementAtOrDefault(SettingsEngine.Settings.SelectedScale);
+			var stadiometer = Stadiometers.ElementAtOrDefault(SettingsEngine.Settings.SelectedStadiometer);
+			Devices = new Devices.Devices(devices);
+			SelectedScale = Scales.ToList().FindIndex(d => d == scale);
+			SelectedStadiometer = Stadiometers.ToList().FindIndex(d => d == stadiometer);
 		}
 
 		[System.Xml.Serialization.XmlIgnore]
