@@ -5,7 +5,7 @@ using System.Windows.Input;
 namespace Quaratro.Flash.ViewModels
 {
 	/// <summary>
-	///     A command that runs an action; it can run while the optional condition holds.
+	///     A command that runs an action, only while the optional condition holds.
 	/// </summary>
 	public class Command : ICommand
 	{
@@ -27,7 +27,8 @@ namespace Quaratro.Flash.ViewModels
 
 		public void Execute(object parameter)
 		{
-			execute();
+			if (CanExecute(parameter))
+				execute();
 		}
 
 		/// <summary>
