@@ -16,7 +16,7 @@ namespace Quaratro.Flash.Controls
             button.Click += button_Click;
       }
 
-      private void button_Click(object sender, RoutedEventArgs e)
+      protected virtual void button_Click(object sender, RoutedEventArgs e)
       {
          // The file need not exist, so a new path can be picked; RestoreDirectory leaves the
          // working directory untouched.

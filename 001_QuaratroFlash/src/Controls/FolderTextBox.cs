@@ -1,21 +1,13 @@
 using System.Windows;
-using System.Windows.Controls;
 
 namespace Quaratro.Flash.Controls
 {
-   [TemplatePart(Name = "PART_Button", Type = typeof(Button))]
-   public class FolderTextBox : TextBox
+   /// <summary>
+   /// A FilePathTextBox whose button opens the folder dialog.
+   /// </summary>
+   public class FolderTextBox : FilePathTextBox
    {
-      public override void OnApplyTemplate()
-      {
-         base.OnApplyTemplate();
-         // Without PART_Button the control acts as a plain TextBox.
-         var button = GetTemplateChild("PART_Button") as Button;
-         if (button != null)
-            button.Click += button_Click;
-      }
-
-      private void button_Click(object sender, RoutedEventArgs e)
+      protected override void button_Click(object sender, RoutedEventArgs e)
       {
          using (var dlg = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = Text })
          {
