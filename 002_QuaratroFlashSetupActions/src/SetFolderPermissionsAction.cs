@@ -66,7 +66,7 @@ namespace Quaratro.Flash.SetupActions
                     DirectoryInfo dInfo = new DirectoryInfo(QuaratroFlashSettingsFolder);
                     DirectorySecurity dSecurity = dInfo.GetAccessControl();
                     FileSystemAccessRule accessRule = new FileSystemAccessRule(EveryoneAccount,
-                        FileSystemRights.FullControl,
+                        FileSystemRights.Modify,
                         AccessControlType.Allow);
                     dSecurity.AddAccessRule(accessRule);
 
@@ -77,7 +77,7 @@ namespace Quaratro.Flash.SetupActions
                     dInfo = new DirectoryInfo(QuaratroFlashApplicationFolder + @"\Log");
                     dSecurity = dInfo.GetAccessControl();
                     accessRule = new FileSystemAccessRule(EveryoneAccount,
-                        FileSystemRights.FullControl,
+                        FileSystemRights.Modify,
                         AccessControlType.Allow);
                     dSecurity.AddAccessRule(accessRule);
 
@@ -87,7 +87,7 @@ namespace Quaratro.Flash.SetupActions
                     FileInfo fInfo = new FileInfo(QuaratroFlashApplicationFolder + @"\Log\logging.config");
                     FileSecurity fSecurity = fInfo.GetAccessControl();
                     accessRule = new FileSystemAccessRule(EveryoneAccount,
-                        FileSystemRights.FullControl,
+                        FileSystemRights.Modify,
                         AccessControlType.Allow);
                     fSecurity.AddAccessRule(accessRule);
                     fInfo.SetAccessControl(fSecurity);
