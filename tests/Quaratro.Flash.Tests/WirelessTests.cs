@@ -125,5 +125,40 @@ namespace Quaratro.Flash.Tests
                 WirelessEnvironment.ResetRequests();
             }
         }
+
+        [Fact]
+        public void DeviceChangeWhileDevicesArePendingIsAnsweredByThatRequest()
+        {
+            var received = new ConcurrentQueue<WirelessDataReceivedEventArgs>();
+            EventHandler<WirelessDataReceivedEventArgs> handler = (sender, e) =>
+            {
+                received.Enqueue(e);
+                if (e.DataType == WirelessDataType.Channel)
+                {
+                    // On the module's thread, so the change event of the registration is handled
+                    // while the devices request below is outstanding.
+                    WirelessEnvironment.StartMasterLearn();
+                    WirelessEnvironment.SetChannel(new List<byte> { 21, 22, 23 });
+                    WirelessEnvironment.RequestDevices();
+                }
+            };
+            WirelessEnvironment.WirelessDataReceived += handler;
+            try
+            {
+                WirelessEnvironment.ActiveNetwork = 1;
+                WirelessEnvironment.RequestChannels();
+
+                Wait.Until(() => received.Any(e => e.DataType == WirelessDataType.Device));
+                Wait.Until(() => !WirelessEnvironment.IsDevicesPending);
+                Assert.Equal(new[] { "Stadiometer 1" }, received.Single(e => e.DataType == WirelessDataType.Device).Data.Cast<Device>()
+                    .Select(d => d.DeviceTypeName + " " + d.NetworkId));
+            }
+            finally
+            {
+                WirelessEnvironment.StopMasterLearn();
+                WirelessEnvironment.WirelessDataReceived -= handler;
+                WirelessEnvironment.ResetRequests();
+            }
+        }
     }
 }

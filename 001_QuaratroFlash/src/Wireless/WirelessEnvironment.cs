@@ -302,9 +302,10 @@ namespace Quaratro.Flash.Wireless
 							case INTERNAL_WIRELESS_EVENT.WE_WIRELESS_LO_BAT:
 								break;
 							case INTERNAL_WIRELESS_EVENT.WE_WIRELESS_DEVICE_CHANGED:
-								// Throws InvalidOperationException if a devices request is already
-								// outstanding.
-								RequestDevices();
+								// Asked again only when no devices request is outstanding, whose answer
+								// comes after this event.
+								if (!IsDevicesPending)
+									RequestDevices();
 								break;
 							case INTERNAL_WIRELESS_EVENT.WE_SERIAL_NUMBER_ERROR:
 								// A null serial number marks the device being asked as not
