@@ -72,6 +72,8 @@ namespace Quaratro.Flash.Tests
         [InlineData("\u0002A10705000000" + "99\r\n\u0003", "70.50 kg")]           // correct CRC
         [InlineData("\u0002A10705000000" + "98\r\n\u0003", null)]                 // wrong CRC
         [InlineData("\u0002A10705000000" + "00\r\n\u0003", "70.50 kg")]           // CRC 00: not checked
+        [InlineData("\u0002A10705000000" + "9Z\r\n\u0003", null)]                 // CRC not hex
+        [InlineData("\u0002A107050000Z0" + "99\r\n\u0003", null)]                 // data not hex
         [InlineData("xy\r\n\u0003" + "\u0002A10705000000" + "99\r\n\u0003", "70.50 kg")] // bytes before STX
         [InlineData("\u0002A10000" + "\u0002A10705000000" + "99\r\n\u0003", "70.50 kg")] // overflow: next STX
         [InlineData("\u0002A107050A0000" + "00\r\n\u0003", null)]                 // unknown DISPTYPE

@@ -204,8 +204,13 @@ namespace Quaratro.Flash.Serial
 
         private bool frameCrcOk()
         {
-            // The two CRC chars sit just before CR LF ETX; a CRC of 00 turns the check off.
-            var crc = byte.Parse(new string(frame, ixFrame - 5, 2), NumberStyles.AllowHexSpecifier);
+            // The two CRC chars sit just before CR LF ETX; a CRC of 00 turns the check off. A CRC
+            // that is not hex fails the check.
+            byte crc;
+            if (!byte.TryParse(new string(frame, ixFrame - 5, 2), NumberStyles.AllowHexSpecifier, null, out crc))
+            {
+                return false;
+            }
 
             if (crc == 0)
             {
@@ -214,6 +219,11 @@ namespace Quaratro.Flash.Serial
             // Data between STX and the CRC; it must hold an even number of hex chars, because an
             // odd char is ignored.
             char[] data = new string(frame, 1, ixFrame - 6).ToCharArray(); // two HEX digits form one byte
+            // Without a whole byte of data, or with one that is not hex, the check fails.
+            if (data.Length < 2 || !data.Take(data.Length / 2 * 2).All(Uri.IsHexDigit))
+            {
+                return false;
+            }
 
             byte actualCrc = checksumNibble(data);
 
