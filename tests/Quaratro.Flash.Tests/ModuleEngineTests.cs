@@ -59,6 +59,16 @@ namespace Quaratro.Flash.Tests
             var again = engine.AddAssembly(Package).Single();
             var dll = Path.Combine(StubOutput, "FolderExchange.sem.dll");
             var direct = engine.AddAssembly(dll).Single();
+            // Archivers write a folder as an entry of its own.
+            var withFolder = Path.Combine(root, "WithFolder.sem.zip");
+            using (var zip = ZipFile.Create(withFolder))
+            {
+                zip.BeginUpdate();
+                zip.AddDirectory("help");
+                zip.Add(new StaticDiskDataSource(dll), "FolderExchange.sem.dll");
+                zip.CommitUpdate();
+            }
+            var fromFolders = engine.AddAssembly(withFolder).Single();
 
             Assert.Equal(Path.Combine(modulesFolder, "FolderExchange_" + today, "FolderExchange.sem.dll"), first.FilePath);
             Assert.True(File.Exists(first.FilePath));
@@ -67,7 +77,8 @@ namespace Quaratro.Flash.Tests
             Assert.Equal(ModuleClass, first.ClassName);
             Assert.Equal(Path.Combine(modulesFolder, "FolderExchange_" + today + "_1", "FolderExchange.sem.dll"), again.FilePath);
             Assert.Equal(new ModuleDescriptor(first.Name, dll, ModuleClass, first.Description), direct);
-            Assert.Equal(2, Directory.GetDirectories(modulesFolder).Length);
+            Assert.True(Directory.Exists(Path.Combine(Path.GetDirectoryName(fromFolders.FilePath), "help")));
+            Assert.Equal(3, Directory.GetDirectories(modulesFolder).Length);
         }
 
         [Theory]

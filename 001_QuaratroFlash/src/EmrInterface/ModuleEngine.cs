@@ -210,6 +210,10 @@ namespace Quaratro.Flash.EmrInterface {
 				if(!string.IsNullOrEmpty(directory)) {
 					Directory.CreateDirectory(directory);
 				}
+				// A folder entry only makes its folder.
+				if(zipEntry.IsDirectory) {
+					continue;
+				}
 				// Case-sensitive, unlike the package check. If several entries match, the last one
 				// wins.
 				if(zipEntry.Name.EndsWith(".sem.dll")) {
