@@ -197,7 +197,7 @@ namespace Quaratro.Flash.EmrInterface {
 			var moduleFolderRoot = Path.GetFullPath(newModuleFolder).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
 			// Unzip package
 			var descriptorFilePath = string.Empty;
-			var zf = new ZipFile(filePath);
+			using(var zf = new ZipFile(filePath))
 			foreach(ZipEntry zipEntry in zf) {
 				byte[] buffer = new byte[4096]; // 4K is optimum
 
@@ -221,8 +221,9 @@ namespace Quaratro.Flash.EmrInterface {
 					descriptorFilePath = name;
 				}
 
+				using(var entryStream = zf.GetInputStream(zipEntry))
 				using(var destinationStream = File.Create(name)) {
-					StreamUtils.Copy(zf.GetInputStream(zipEntry), destinationStream, buffer);
+					StreamUtils.Copy(entryStream, destinationStream, buffer);
 				}
 			}
 			// A package without a ".sem.dll" entry is rejected.
