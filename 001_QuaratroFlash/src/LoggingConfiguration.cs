@@ -55,9 +55,13 @@ namespace Quaratro.Flash
                 configSection.TraceListeners.Add(roflData);
             }
 
-            // When no "General" source exists, a new one is built here but never added to the
-            // section, so the reference added below stays on that unsaved object.
-            var generalSource = configSection.TraceSources.Get("General") ?? new TraceSourceData("General", SourceLevels.All);
+            // When no "General" source exists, a new one is added to the section, so the
+            // reference added below is saved with it.
+            var generalSource = configSection.TraceSources.Get("General");
+            if (generalSource == null)
+            {
+                configSection.TraceSources.Add(generalSource = new TraceSourceData("General", SourceLevels.All));
+            }
             if (!generalSource.TraceListeners.Contains(RollingFlatFileTraceListenerName))
             {
                 generalSource.TraceListeners.Add(new TraceListenerReferenceData(RollingFlatFileTraceListenerName));

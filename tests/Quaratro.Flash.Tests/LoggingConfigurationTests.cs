@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
+using Microsoft.Practices.EnterpriseLibrary.Logging.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging.TraceListeners;
 using Quaratro.Flash.Helpers;
 using Quaratro.Flash.Properties;
@@ -127,6 +129,32 @@ namespace Quaratro.Flash.Tests
             Assert.True(new FileInfo(Path.Combine(logFolder, "Flash.log")).Length <= 1024);
             Assert.All(lines, line => Assert.Contains("Error      : kept ", line));
             Assert.EndsWith("kept 19 " + new string('x', 80), lines.Last());
+        }
+
+        [Fact]
+        public void SavedSectionWithoutAGeneralSourceGetsOneThatWritesToTheFile()
+        {
+            var source = new MemorySource();
+
+            new LoggingConfiguration(source).Save();
+
+            var general = ((LoggingSettings)source.GetSection("loggingConfiguration")).TraceSources.Get("General");
+            Assert.True(general.TraceListeners.Contains(LoggingConfiguration.RollingFlatFileTraceListenerName));
+        }
+
+        private sealed class MemorySource : IConfigurationSource
+        {
+            private readonly Dictionary<string, ConfigurationSectionData> sections = new Dictionary<string, ConfigurationSectionData>();
+
+            public ConfigurationSectionData GetSection(string sectionName)
+            {
+                ConfigurationSectionData section;
+                return sections.TryGetValue(sectionName, out section) ? section : null;
+            }
+
+            public void Add(string sectionName, ConfigurationSectionData configurationSection) { sections[sectionName] = configurationSection; }
+
+            public void Remove(string sectionName) { sections.Remove(sectionName); }
         }
 
         /// <summary>
