@@ -71,10 +71,12 @@ namespace Quaratro.Flash.Views {
 		}
 
 		public static bool? Show(string s, MessageBoxKind kind, bool isUsingRichText) {
-			var dlg = new WindowMessageBox(s, kind, isUsingRichText);
-			// While the main window is minimized, waits until DisplayEvent is signalled before
-			// showing the dialog.
-			if(Main.MainWindow.WindowState == WindowState.Minimized) {
+			// The dialog is created on the application dispatcher, as windows must be.
+			var dlg = (WindowMessageBox)Application.Current.Dispatcher.Invoke(new Func<WindowMessageBox>(() => new WindowMessageBox(s, kind, isUsingRichText)));
+			// While the main window is minimized, a caller on another thread waits until
+			// DisplayEvent is signalled before showing the dialog; on the window's own thread,
+			// which alone signals it, the dialog is shown at once.
+			if(!Main.MainWindow.Dispatcher.CheckAccess() && Main.MainWindow.Dispatcher.Invoke(() => Main.MainWindow.WindowState) == WindowState.Minimized) {
 				Main.MainWindow.Dispatcher.Invoke(new Action(delegate { }));
 				Main.MainWindow.DisplayEvent.WaitOne();
 			}
