@@ -165,6 +165,11 @@ namespace Quaratro.Flash.Views
                     notifyIcon.Visible = true;
                 }
             }
+            else
+            {
+                // Restored, also from the taskbar button, so waiting threads resume.
+                DisplayEvent.Set();
+            }
         }
 
         private void mnuOpen_Click(object sender, EventArgs e)
@@ -202,7 +207,8 @@ namespace Quaratro.Flash.Views
             }
             WindowState = WindowState.Normal;
             this.Activate();
-            // Set last, so that a waiting thread only resumes once the window is shown and active.
+            // Set last as well, as StateChanged signals only a change of state. A waiting thread's
+            // dialog is shown through this thread, so only once the window is shown and active.
             DisplayEvent.Set();
         }
 
