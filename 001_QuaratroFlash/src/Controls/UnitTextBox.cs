@@ -93,10 +93,11 @@ namespace Quaratro.Flash.Controls
             if (utb != null)
             {
                 // An empty or null WarningText clears the image, its visibility and the tooltip
-                // back to the values set by the template or style.
-                utb.warningImage.SetValue(Image.SourceProperty, string.IsNullOrEmpty(utb.WarningText) ?
+                // back to the values set by the template or style. Before the template is applied
+                // there is no image yet; OnApplyTemplate shows the warning then.
+                utb.warningImage?.SetValue(Image.SourceProperty, string.IsNullOrEmpty(utb.WarningText) ?
                     DependencyProperty.UnsetValue : new BitmapImage(new Uri("/Quaratro.Flash;component/Resources/ICO_warnung_schwarz.png", UriKind.Relative)));
-                utb.warningImage.SetValue(VisibilityProperty, string.IsNullOrEmpty(utb.WarningText) ? DependencyProperty.UnsetValue : Visibility.Visible);
+                utb.warningImage?.SetValue(VisibilityProperty, string.IsNullOrEmpty(utb.WarningText) ? DependencyProperty.UnsetValue : Visibility.Visible);
                 utb.SetValue(ToolTipProperty, string.IsNullOrEmpty(utb.WarningText) ? DependencyProperty.UnsetValue : utb.WarningText);
             }
         }
@@ -107,6 +108,10 @@ namespace Quaratro.Flash.Controls
         {
             base.OnApplyTemplate();
             warningImage = GetTemplateChild("PART_WarningImage") as Image;
+            if (!string.IsNullOrEmpty(WarningText))
+            {
+                onWarningTextPropertyChanged(this, new DependencyPropertyChangedEventArgs());
+            }
         }
 
         private int morphSelectionStart;
@@ -220,10 +225,14 @@ namespace Quaratro.Flash.Controls
 
         /// <summary>
         /// The default formatter is built once from Unit on first use. A later change to Unit is
-        /// not picked up.
+        /// not picked up. Without a unit the text is left as typed.
         /// </summary>
         private bool doDefaultFormat(string s)
         {
+            if (string.IsNullOrEmpty(Unit))
+            {
+                return false;
+            }
             if (fmtrDefault == null)
             {
                 fmtrDefault = new Formatter(Unit);
