@@ -44,13 +44,13 @@ namespace Quaratro.Flash.Controls {
 			, new FrameworkPropertyMetadata(null, coerceText));
 
 		/// <summary>
-		/// Ignores the incoming value and rebuilds Text from Value and List; a value missing from
-		/// List, or any value while List is null, shows as "? " plus the value.
+		/// Ignores the incoming value and rebuilds Text from Value and List; a null value, a value
+		/// missing from List, or any value while List is null, shows as "? " plus the value.
 		/// </summary>
 		static object coerceText(DependencyObject d, object basevalue) {
 			GridItemComboBox control = (GridItemComboBox)d;
 			object value = control.Value;
-			if(control.List != null && control.List.ContainsKey(value))
+			if(control.List != null && value != null && control.List.ContainsKey(value))
 				return control.List[value];
 			else
 				return "? " + value;
