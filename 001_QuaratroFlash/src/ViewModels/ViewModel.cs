@@ -163,11 +163,11 @@ namespace Quaratro.Flash.ViewModels
 		}
 
 		/// <summary>
-		/// Returns only the backing field, so this is null until Commands has been read once.
+		/// The same command properties as Commands, created on first access by either.
 		/// </summary>
 		public override CommandPropertiesBase CommandsBase
 		{
-			get { return commands; }
+			get { return Commands; }
 		}
 	}
 }
