@@ -318,7 +318,7 @@ namespace Quaratro.Flash.ViewModels.Settings
                         }
                         else
                         {
-                            if ( key != null ) key.DeleteValue( "quaratro flash" );
+                            if ( key != null ) key.DeleteValue( "quaratro flash", false );
                         }
                     }
                 }
