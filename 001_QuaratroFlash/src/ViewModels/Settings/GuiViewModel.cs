@@ -58,7 +58,7 @@ namespace Quaratro.Flash.ViewModels.Settings
       {
          get
          {
-            return Settings.UseSingleCharacterFraction ? "5' 06 ⅜\"" : "5‘ 06 3/8\"";
+            return Settings.UseSingleCharacterFraction ? "5' 06 ⅜\"" : "5' 06 3/8\"";
          }
       }
 
