@@ -140,8 +140,12 @@ namespace Quaratro.Flash.Views
                 // rich-text inlines.
                 Clipboard.SetText(Message.Text);
 
-                // A new tooltip replaces the old one on each right-click. It is kept in a field so
-                // the buttons can close it.
+                // A new tooltip replaces the old one on each right-click, which is closed first. It
+                // is kept in a field so the buttons can close it.
+                if (toolTip != null)
+                {
+                    toolTip.IsOpen = false;
+                }
                 toolTip = new ToolTip
                 {
                     Content = Properties.Resources.WindowMessageBox_Message_MouseDown_The_text_has_been_copied_to_the_clipboard
