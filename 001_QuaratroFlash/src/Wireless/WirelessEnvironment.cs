@@ -92,10 +92,11 @@ namespace Quaratro.Flash.Wireless
 		}
 
 		/// <summary>
-		/// The serial index goes in the low bits, the channel flag in bit 8 and the devices flag in
-		/// bit 9. For example, index 2 with channels pending gives 2 | 256 = 258.
+		/// The serial index goes in the low eight bits (255 while no walk runs), the channel flag in
+		/// bit 8 and the devices flag in bit 9. For example, index 2 with channels pending gives
+		/// 2 | 256 = 258.
 		/// </summary>
-		public static Int32 StateHash => snRequested << 0 | (IsChannelsPending ? 1 << 8 : 0) | (IsDevicesPending ? 1 << 9 : 0);
+		public static Int32 StateHash => (snRequested & 0xFF) | (IsChannelsPending ? 1 << 8 : 0) | (IsDevicesPending ? 1 << 9 : 0);
 
 		public static Byte ActiveNetwork
 		{
