@@ -39,9 +39,9 @@ namespace Quaratro.Flash
       // missing (the core's tests run under Mono).
       private static object mainWindow, mainFrame, splash;
 
-      public static Window0 MainWindow
+      public static MainWindow MainWindow
       {
-         get { return (Window0)mainWindow; }
+         get { return (MainWindow)mainWindow; }
          set { mainWindow = value; }
       }
 

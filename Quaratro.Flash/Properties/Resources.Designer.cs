@@ -1247,36 +1247,36 @@ namespace Quaratro.Flash.Properties {
         /// <summary>
         ///   Looks up a localized string similar to An error occured..
         /// </summary>
-        public static string Window0_ShowNotifyIconBubble_An_error_occured {
+        public static string MainWindow_ShowNotifyIconBubble_An_error_occured {
             get {
-                return ResourceManager.GetString("Window0_ShowNotifyIconBubble_An_error_occured", resourceCulture);
+                return ResourceManager.GetString("MainWindow_ShowNotifyIconBubble_An_error_occured", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to Click here for more information..
         /// </summary>
-        public static string Window0_ShowNotifyIconBubble_Click_here_for_more_information {
+        public static string MainWindow_ShowNotifyIconBubble_Click_here_for_more_information {
             get {
-                return ResourceManager.GetString("Window0_ShowNotifyIconBubble_Click_here_for_more_information", resourceCulture);
+                return ResourceManager.GetString("MainWindow_ShowNotifyIconBubble_Click_here_for_more_information", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to The application will be closed.
         /// </summary>
-        public static string Window0_Window_Closing_The_application_will_be_closed_ {
+        public static string MainWindow_Window_Closing_The_application_will_be_closed_ {
             get {
-                return ResourceManager.GetString("Window0_Window_Closing_The_application_will_be_closed_", resourceCulture);
+                return ResourceManager.GetString("MainWindow_Window_Closing_The_application_will_be_closed_", resourceCulture);
             }
         }
         
         /// <summary>
         ///   Looks up a localized string similar to About::.
         /// </summary>
-        public static string Window0_Window_Loaded_About___ {
+        public static string MainWindow_Window_Loaded_About___ {
             get {
-                return ResourceManager.GetString("Window0_Window_Loaded_About___", resourceCulture);
+                return ResourceManager.GetString("MainWindow_Window_Loaded_About___", resourceCulture);
             }
         }
         
@@ -1284,9 +1284,9 @@ namespace Quaratro.Flash.Properties {
         ///   Looks up a localized string similar to {0}
         ///Author: {1}.
         /// </summary>
-        public static string Window0_wndProc_AboutFormat {
+        public static string MainWindow_wndProc_AboutFormat {
             get {
-                return ResourceManager.GetString("Window0_wndProc_AboutFormat", resourceCulture);
+                return ResourceManager.GetString("MainWindow_wndProc_AboutFormat", resourceCulture);
             }
         }
         

@@ -8,9 +8,9 @@ using Quaratro.EmrContract;
 namespace Quaratro.Flash.Views
 {
     /// <summary>
-    /// Interaction logic for Window0.xaml
+    /// Interaction logic for MainWindow.xaml
     /// </summary>
-    public partial class Window0 : Window
+    public partial class MainWindow : Window
     {
         const int WM_SYSCOMMAND = 0x112;
         const int MF_SEPARATOR = 0x800;
@@ -48,7 +48,7 @@ namespace Quaratro.Flash.Views
                     // shows "-".
                     var emrInterface = module?.GetEmrInterfaceAttribute();
 
-                    MessageBox.Show(String.Format(System.Globalization.CultureInfo.InvariantCulture, Quaratro.Flash.Properties.Resources.Window0_wndProc_AboutFormat,
+                    MessageBox.Show(String.Format(System.Globalization.CultureInfo.InvariantCulture, Quaratro.Flash.Properties.Resources.MainWindow_wndProc_AboutFormat,
                         getAssemblyVersionString(System.Reflection.Assembly.GetExecutingAssembly()),
                         emrInterface == null ? "-" : emrInterface.Name,
                         emrInterface == null ? "-" : emrInterface.Description
@@ -78,9 +78,9 @@ namespace Quaratro.Flash.Views
         internal readonly System.Threading.AutoResetEvent DisplayEvent = new System.Threading.AutoResetEvent(false);
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="T:Window0"/> class.
+        /// Initializes a new instance of the <see cref="T:MainWindow"/> class.
         /// </summary>
-        public Window0()
+        public MainWindow()
         {
             // On a second instance nothing is initialized and Main's window references are left
             // untouched.
@@ -118,7 +118,7 @@ namespace Quaratro.Flash.Views
             // Items go in by position: the separator at index 5 and the About entry at index 6
             // just after it, so the separator must be inserted first.
             InsertMenu(systemMenu, 5, MF_BYPOSITION | MF_SEPARATOR, 0, string.Empty); // Insert separator
-            InsertMenu(systemMenu, 6, MF_BYPOSITION, aboutId, Quaratro.Flash.Properties.Resources.Window0_Window_Loaded_About___);
+            InsertMenu(systemMenu, 6, MF_BYPOSITION, aboutId, Quaratro.Flash.Properties.Resources.MainWindow_Window_Loaded_About___);
             HwndSource source = HwndSource.FromHwnd(Handle);
             if (source != null)
             {
@@ -224,7 +224,7 @@ namespace Quaratro.Flash.Views
                     // anything waiting for the window before the confirmation dialog is shown.
                     DisplayEvent.Set();
                 }
-                if (MessageBox.ShowConfirmation(Quaratro.Flash.Properties.Resources.Window0_Window_Closing_The_application_will_be_closed_))
+                if (MessageBox.ShowConfirmation(Quaratro.Flash.Properties.Resources.MainWindow_Window_Closing_The_application_will_be_closed_))
                 {
                     var page = frmMain.Content as PageMain;
                     if (page != null)
@@ -259,8 +259,8 @@ namespace Quaratro.Flash.Views
         {
             if (notifyIcon != null)
             {
-                notifyIcon.BalloonTipTitle = Properties.Resources.Window0_ShowNotifyIconBubble_An_error_occured;
-                notifyIcon.BalloonTipText = Properties.Resources.Window0_ShowNotifyIconBubble_Click_here_for_more_information;
+                notifyIcon.BalloonTipTitle = Properties.Resources.MainWindow_ShowNotifyIconBubble_An_error_occured;
+                notifyIcon.BalloonTipText = Properties.Resources.MainWindow_ShowNotifyIconBubble_Click_here_for_more_information;
                 // The balloon is requested for 20 seconds. Clicking it brings the window back
                 // through BalloonTipClicked.
                 notifyIcon.ShowBalloonTip(20000);
