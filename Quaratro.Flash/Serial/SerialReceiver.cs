@@ -308,18 +308,18 @@ namespace Quaratro.Flash.Serial
             switch (dispType)
             {
                 case '0':
-                    positionColon = 2;
+                    positionPoint = 2;
                     break;
                 case '1':
                     nDigits = 4;
-                    positionColon = 1;
+                    positionPoint = 1;
                     break;
                 case '2':
-                    positionColon = 3;
+                    positionPoint = 3;
                     break;
                 case '3':
                     nDigits = 4;
-                    positionColon = 1;
+                    positionPoint = 1;
                     unit = MassUnit.Stone;
                     break;
                 case '4':
@@ -327,35 +327,33 @@ namespace Quaratro.Flash.Serial
                     unit = MassUnit.Stone;
                     break;
                 case '5':
-                    positionPoint = 2;
+                    positionColon = 2;
                     unit = MassUnit.Stone;
                     break;
                 case '6':
-                    positionPoint = 3;
-                    positionColon = 1;
+                    positionColon = 3;
+                    positionPoint = 1;
                     unit = MassUnit.StoneFraction;
                     break;
                 case '7':
-                    positionPoint = 3;
-                    positionColon = 1;
+                    positionColon = 3;
+                    positionPoint = 1;
                     unit = MassUnit.Stone;
                     break;
                 case '8':
                     nDigits = 4;
-                    positionPoint = 2;
+                    positionColon = 2;
                     unit = MassUnit.Stone;
                     break;
                 case '9':
-                    positionColon = 2;
+                    positionPoint = 2;
                     unit = MassUnit.Stone;                
                     break;
                 default:
                     discardBadFrame("Unknown DISPTYPE for weight");
                     return null;
             }
-            // getBcd takes the colon position second, so positionPoint goes in as the colon and
-            // positionColon as the point.
-            var qty = new Mass(getBcd(nDigits, positionPoint, positionColon), unit);
+            var qty = new Mass(getBcd(nDigits, positionColon, positionPoint), unit);
             Log.Debug("Serial weight received: {0}", qty);
             return qty;
         }
