@@ -18,12 +18,12 @@ namespace Quaratro.Flash.Devices {
 		public Device() {
 		}
 
-		public Device(DeviceTypeEnum b, byte networkId)
-			: this(b, networkId, false) {
+		public Device(DeviceTypeEnum deviceType, byte networkId)
+			: this(deviceType, networkId, false) {
 		}
 
-		public Device(DeviceTypeEnum b, byte networkId, bool isComDevice) {
-			DeviceType = b;
+		public Device(DeviceTypeEnum deviceType, byte networkId, bool isComDevice) {
+			DeviceType = deviceType;
 			NetworkId = networkId;
 			IsComDevice = isComDevice;
 		}
@@ -90,7 +90,7 @@ namespace Quaratro.Flash.Devices {
 				return 
 					DeviceType == DeviceTypeEnum.Scale || 
 					DeviceType == DeviceTypeEnum.BabyScale ||
-					DeviceType == default(DeviceTypeEnum)
+					DeviceType == DeviceTypeEnum.MultiChannel
 				;
 			}
 		}

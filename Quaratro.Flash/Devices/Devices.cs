@@ -20,12 +20,12 @@ namespace Quaratro.Flash.Devices
 		{
 		}
 
-		public Devices(IEnumerable<Byte> deficeTypes, Byte networkId)
+		public Devices(IEnumerable<Byte> deviceTypes, Byte networkId)
 		{
-			if (deficeTypes != null)
+			if (deviceTypes != null)
 			{
-				foreach (var dt in deficeTypes)
-					Add(new Device((DeviceTypeEnum)dt, networkId));
+				foreach (var deviceType in deviceTypes)
+					Add(new Device((DeviceTypeEnum)deviceType, networkId));
 			}
 		}
 
@@ -92,15 +92,15 @@ namespace Quaratro.Flash.Devices
 			}
 		}
 
-		private NotifyCollectionChangedEventHandler ncceh;
+		private NotifyCollectionChangedEventHandler collectionChanged;
 
 		public override event NotifyCollectionChangedEventHandler CollectionChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { ncceh += value; }
+			add { collectionChanged += value; }
 
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { ncceh -= value; }
+			remove { collectionChanged -= value; }
 		}
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace Quaratro.Flash.Devices
 		{
 			// A copy of the delegate is taken so subscriptions changing during the raise do not
 			// affect this call.
-			var copy = ncceh;
+			var copy = collectionChanged;
 
 			if (copy != null)
 			{

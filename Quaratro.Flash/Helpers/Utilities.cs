@@ -86,13 +86,13 @@ namespace Quaratro.Flash.Helpers
 		/// <summary>
 		/// Converts array of bytes to a string that contains space-separated hexadecimal values
 		/// </summary>
-		/// <param name="cb"></param>
+		/// <param name="bytes"></param>
 		/// <returns></returns>
-		public static string ToHexString(this System.Collections.Generic.IEnumerable<byte> cb)
+		public static string ToHexString(this System.Collections.Generic.IEnumerable<byte> bytes)
 		{
 			// Each byte is two lowercase digits, space-separated: {10, 255} gives "0a ff". Null or
 			// empty input gives "".
-			return cb == null ? "" : cb.Aggregate("", (accu, b) => accu + (String.IsNullOrEmpty(accu) ? "" : " ") + b.ToString("x2", CultureInfo.InvariantCulture));
+			return bytes == null ? "" : bytes.Aggregate("", (accu, b) => accu + (String.IsNullOrEmpty(accu) ? "" : " ") + b.ToString("x2", CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>

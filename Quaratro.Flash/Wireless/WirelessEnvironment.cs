@@ -32,18 +32,18 @@ namespace Quaratro.Flash.Wireless
 		/// Starts at NoNetwork. Reply handlers index the per-network arrays with it, so a reply
 		/// that comes before a real network is set indexes out of range.
 		/// </summary>
-		static Byte activeNetwork = 255;
+		static Byte activeNetwork = NoNetwork;
 		/// <summary>
 		/// An entry stays null until a channel reply is stored for that network.
 		/// </summary>
-		static readonly List<Byte>[] cChannels = new List<Byte>[3];
+		static readonly List<Byte>[] cChannels = new List<Byte>[CntNetworks];
 		static readonly Devices.Devices[] wirelessDevices = new[] { new Devices.Devices(), new Devices.Devices(), new Devices.Devices() };
 
 		public static Boolean IsChannelsPending { get; private set; }
 
 		public static Boolean IsDevicesPending { get; private set; }
-		static EventHandler<WirelessDataReceivedEventArgs> ed;
-		static EventHandler<QuantityReceivedEventArgs> ee;
+		static EventHandler<WirelessDataReceivedEventArgs> wirelessDataReceived;
+		static EventHandler<QuantityReceivedEventArgs> wirelessQuantityReceived;
 		static DeviceTypeEnum deviceTypeWeight = DeviceTypeEnum.NoDevice;
 		static DeviceTypeEnum deviceTypeHeight = DeviceTypeEnum.NoDevice;
 		/// <summary>
@@ -59,12 +59,12 @@ namespace Quaratro.Flash.Wireless
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				ed += value;
+				wirelessDataReceived += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				ed -= value;
+				wirelessDataReceived -= value;
 			}
 		}
 
@@ -73,12 +73,12 @@ namespace Quaratro.Flash.Wireless
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				ee += value;
+				wirelessQuantityReceived += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				ee -= value;
+				wirelessQuantityReceived -= value;
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace Quaratro.Flash.Wireless
 		{
 			// The local copy keeps the handler from becoming null between the check and the call
 			// if the last subscriber leaves.
-			var handler = ed;
+			var handler = wirelessDataReceived;
 			if (handler != null)
 				handler(
 					null,
@@ -176,7 +176,7 @@ namespace Quaratro.Flash.Wireless
 
 		static void onWirelessQuantityReceived(IQuantity quantity)
 		{
-			var handler = ee;
+			var handler = wirelessQuantityReceived;
 			if (handler != null)
 				handler(null, new QuantityReceivedEventArgs { Quantity = quantity });
 		}
@@ -329,39 +329,39 @@ namespace Quaratro.Flash.Wireless
 			}
 		}
 
-		static void serialNumberReceived(String[] x)
+		static void serialNumberReceived(String[] reply)
 		{
 			if (snRequested < 0)
 			{
-				Log.Debug("SerialNumber Network {0} - unsolicited reception: {1}", activeNetwork, x.ToStringReadable());
+				Log.Debug("SerialNumber Network {0} - unsolicited reception: {1}", activeNetwork, reply.ToStringReadable());
 				return;
 			}
 			// snRequested still points at the device that requestSerialNumbersNext asked.
 			var device = wirelessDevices[activeNetwork][snRequested];
-			var actualDevice = x.GetDeviceType();
+			var actualDeviceType = reply.GetDeviceType();
 			Log.Debug(
 				"SerialNumber received (requested for Network {0}, Device {1}): {2}",
 				activeNetwork,
 				device.DeviceType,
-				x == null
+				reply == null
 					? "Not responding"
-					: x.ToStringReadable());
+					: reply.ToStringReadable());
 			// A reply from another device type is ignored, and the walk keeps waiting on the same
 			// device.
-			if (x != null && device.DeviceType != actualDevice)
+			if (reply != null && device.DeviceType != actualDeviceType)
 			{
 				Log.Debug(
 				"\tThe serial number received comes from an unsolicited device ({0}) and will be ignored. Still awaiting serial number from device {1}.",
-				actualDevice,
+				actualDeviceType,
 				device.DeviceType);
 				return;
 			}
-			if (x == null)
+			if (reply == null)
 				device.Status = DeviceStatus.NotResponding;
 			else
 			{
 				device.Status = DeviceStatus.Normal;
-				device.SerialNumber = x.GetString();
+				device.SerialNumber = reply.GetString();
 			}
 			// The walk moves on whether the device answered or not.
 			requestSerialNumbersNext();
@@ -419,9 +419,9 @@ namespace Quaratro.Flash.Wireless
 			dev.WirelessPcRequestBestChannel();
 		}
 
-		internal static void SetChannel(List<Byte> cB)
+		internal static void SetChannel(List<Byte> channels)
 		{
-			dev.SetChannel(cB);
+			dev.SetChannel(channels);
 		}
 
 		internal static void StartMasterLearn()
