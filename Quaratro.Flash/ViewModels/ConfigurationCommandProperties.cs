@@ -38,8 +38,7 @@ namespace Quaratro.Flash.ViewModels
       /// </summary>
       private void helpExecute()
       {
-         var md = ViewModel.ModuleDescriptor;
-         Utilities.ShowHelp(Path.GetDirectoryName(md.FilePath), ViewModel.ModuleDescriptor.Name);
+         Utilities.ShowHelp(Path.GetDirectoryName(ViewModel.ModuleDescriptor.FilePath), ViewModel.ModuleDescriptor.Name);
       }
    }
    }

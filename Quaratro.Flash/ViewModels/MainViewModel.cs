@@ -612,17 +612,17 @@ namespace Quaratro.Flash.ViewModels
             {
                 // A null quantity means the wireless module was not found; only selected non-COM
                 // devices get this error, since COM devices do not use it.
-                string result = Resources.Wireless_WL_module_not_found + "\n" + Resources.Wireless_Click_here_for_retry;
+                string notFoundMessage = Resources.Wireless_WL_module_not_found + "\n" + Resources.Wireless_Click_here_for_retry;
                 var device = SelectedScaleDevice;
                 if (device != null && !device.IsComDevice)
                 {
-                    SetError("SelectedScale", result);
+                    SetError("SelectedScale", notFoundMessage);
                     OnPropertyChanged("SelectedScale");
                 }                
                 device = SelectedStadiometerDevice;
                 if (device != null && !device.IsComDevice)
                 {
-                    SetError("SelectedStadiometer", result);
+                    SetError("SelectedStadiometer", notFoundMessage);
                     OnPropertyChanged("SelectedStadiometer");
                 }
                 OnPropertyChanged("DevicesExpanded");

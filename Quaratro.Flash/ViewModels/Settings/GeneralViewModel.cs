@@ -229,8 +229,7 @@ namespace Quaratro.Flash.ViewModels.Settings
         {
             // For example, property Password looks up "GeneralViewModel_Caption_Password". A
             // missing resource falls back to the base caption.
-            string result = Resources.ResourceManager.GetString( "GeneralViewModel_Caption_" + propertyName );
-            return result ?? base.GetCaption( propertyName );
+            return Resources.ResourceManager.GetString( "GeneralViewModel_Caption_" + propertyName ) ?? base.GetCaption( propertyName );
         }
         #endregion
 
@@ -412,12 +411,12 @@ namespace Quaratro.Flash.ViewModels.Settings
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                var stringArray = e.Data.GetData(DataFormats.FileDrop) as string[];
+                var droppedFiles = e.Data.GetData(DataFormats.FileDrop) as string[];
                 // Only a single dropped file is accepted. Several files are refused like a wrong
                 // type.
-                if (stringArray != null && stringArray.Length == 1)
+                if (droppedFiles != null && droppedFiles.Length == 1)
                 {
-                    string fileName = stringArray[0];
+                    string fileName = droppedFiles[0];
                     if (fileName.ToLower().EndsWith(".sem.zip") || fileName.ToLower().EndsWith(".sem.dll"))
                     {
                         // Drag enter and over events only set the cursor effect. Only the real
@@ -476,9 +475,7 @@ namespace Quaratro.Flash.ViewModels.Settings
             string fileOfAlreadyLoadedModule = null;
             foreach (var descriptor in modules)
             {
-                var d = descriptor;
-
-                ModuleDescriptor sameClass = DescriptionItems.FirstOrDefault( md1 => md1.ClassName == d.ClassName );
+                ModuleDescriptor sameClass = DescriptionItems.FirstOrDefault( item => item.ClassName == descriptor.ClassName );
                 // FirstOrDefault yields a default descriptor when no entry has this class name, so
                 // a null Name is what marks "not yet in the list".
                 if ( sameClass.Name != null ) // ClassName of new item is already known...
@@ -487,7 +484,7 @@ namespace Quaratro.Flash.ViewModels.Settings
                     // loop. Declining before that ends the method, and descriptors added in
                     // earlier rounds stay in the list without the selection moving.
                     replaceAll |= ViewCommands.ShowMessageBox
-                        ( new Exception( String.Format( Resources.GeneralCommandProperties_addExecute_There_is_already_an_entry_for___0___in_the_list, d.Name ) ),
+                        ( new Exception( String.Format( Resources.GeneralCommandProperties_addExecute_There_is_already_an_entry_for___0___in_the_list, descriptor.Name ) ),
                           MessageBoxKind.Confirmation ) == true;
                     if ( !replaceAll )
                     {
@@ -495,15 +492,15 @@ namespace Quaratro.Flash.ViewModels.Settings
                     }
                     DescriptionItems.Remove( sameClass );
                     // check whether the module is still loaded...
-                    string repeatedClassName = d.ClassName;
+                    string repeatedClassName = descriptor.ClassName;
                     // Assemblies stay in the AppDomain once loaded, so a class already loaded from
                     // a different file keeps that code. That file is remembered here and the
                     // engine is suspended below.
-                    Assembly ass = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault( ass1 => ass1.GetType( repeatedClassName ) != null );
-                    Type type = ass == null ? null : ass.GetType( repeatedClassName );
+                    Assembly loadedAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault( assembly => assembly.GetType( repeatedClassName ) != null );
+                    Type type = loadedAssembly == null ? null : loadedAssembly.GetType( repeatedClassName );
                     // Windows paths are case-insensitive, so the same file with differently cased
                     // paths does not count as a conflict.
-                    if ( type != null && String.Compare( type.Assembly.Location, d.FilePath, StringComparison.OrdinalIgnoreCase ) != 0 ) // file locations are not equal....
+                    if ( type != null && String.Compare( type.Assembly.Location, descriptor.FilePath, StringComparison.OrdinalIgnoreCase ) != 0 ) // file locations are not equal....
                     {
                         fileOfAlreadyLoadedModule = type.Assembly.Location;
                     }
@@ -513,7 +510,7 @@ namespace Quaratro.Flash.ViewModels.Settings
 
             // This selects the first descriptor of the added file. First() throws if modules is
             // empty.
-            this.DescriptionIndex = DescriptionItems.ToList().FindIndex( md1 => Equals( md1, modules.First() ) );
+            this.DescriptionIndex = DescriptionItems.ToList().FindIndex( item => Equals( item, modules.First() ) );
 
             if ( fileOfAlreadyLoadedModule != null )
             {

@@ -46,7 +46,7 @@ namespace Quaratro.Flash.ViewModels.Settings
 				return
 					new List<KeyValuePair<string, RollInterval>>(
 						((RollInterval[])Enum.GetValues(typeof(RollInterval))).Select(
-							sl => new KeyValuePair<string, RollInterval>(GetCaption("RollInterval_" + sl.GetName()), sl))
+							interval => new KeyValuePair<string, RollInterval>(GetCaption("RollInterval_" + interval.GetName()), interval))
 						);
 			}
 		}
@@ -85,13 +85,13 @@ namespace Quaratro.Flash.ViewModels.Settings
 				ViewModel.ViewCommands.CursorWait();
 
 				string desc = null;
-				TraceListener firstTraceListner = null;
+				TraceListener previousTraceListener = null;
 
 				// The current listener is captured only on a file name change; otherwise it stays
 				// null.
 				if (ViewModel.configurationEditor.Current.FileName != ViewModel.configurationEditor.Original.FileName)
 				{
-					firstTraceListner = getCurrentTraceListener();
+					previousTraceListener = getCurrentTraceListener();
 
 					desc = String.Format(CultureInfo.InvariantCulture, "log file location from \"{0}\" to \"{1}\"",
 						ViewModel.configurationEditor.Original.FileName,
@@ -105,11 +105,11 @@ namespace Quaratro.Flash.ViewModels.Settings
 				ViewModel.configurationEditor.Original.Save();
 
 				// Waits up to 20 seconds, in one second steps, for the logging system to swap in a
-				// new file listener after a file change. With no file change the first listener is
+				// new file listener after a file change. With no file change the previous listener is
 				// null and any existing listener ends the loop at once.
 				for (int i = 0; i < 20; i++)
 				{
-					if (firstTraceListner != getCurrentTraceListener())
+					if (previousTraceListener != getCurrentTraceListener())
 						break;
 
 					Thread.Sleep(1000);
@@ -129,7 +129,7 @@ namespace Quaratro.Flash.ViewModels.Settings
 				{
 					// Any failure to reach the listener is logged and reported as null rather than
 					// thrown.
-					var tl = Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Writer.TraceSources["General"].Listeners.FirstOrDefault(d => d.Name == "Rolling Flat File Trace Listener");
+					var tl = Microsoft.Practices.EnterpriseLibrary.Logging.Logger.Writer.TraceSources["General"].Listeners.FirstOrDefault(d => d.Name == LoggingConfiguration.RollingFlatFileTraceListenerName);
 
 					var reconfigurableTraceListenerWrapper = tl as ReconfigurableTraceListenerWrapper;
 

@@ -204,20 +204,20 @@ namespace Quaratro.Flash.ViewModels.Settings.Devices
                 ViewModel.ViewCommands.CursorWait();
 
                 // Saved so the finally block can restore it even if a request throws midway.
-                byte activeNetwork = WirelessEnvironment.ActiveNetwork;
+                byte savedActiveNetwork = WirelessEnvironment.ActiveNetwork;
 
                 try
                 {
-                    for (byte activeNetwork2 = 0; activeNetwork2 < CNT_NETWORKS; activeNetwork2++)
+                    for (byte networkIndex = 0; networkIndex < CNT_NETWORKS; networkIndex++)
                     {
-                        WirelessEnvironment.ActiveNetwork = activeNetwork2;
+                        WirelessEnvironment.ActiveNetwork = networkIndex;
                         
                         //requests
-                        Log.Debug("Requesting channel for network {0}", (object)activeNetwork2);
+                        Log.Debug("Requesting channel for network {0}", networkIndex);
                         WirelessEnvironment.RequestChannels();
                         refreshUi(0);
 
-                        Log.Debug("Requesting devices for network {0}", activeNetwork2);
+                        Log.Debug("Requesting devices for network {0}", networkIndex);
                         WirelessEnvironment.RequestDevices();
                         refreshUi(0);
 
@@ -226,15 +226,15 @@ namespace Quaratro.Flash.ViewModels.Settings.Devices
                         int remainingRetries = 2;
                         do
                         {
-                            Log.Debug("Requesting serial numbers for network {0}", activeNetwork2);
+                            Log.Debug("Requesting serial numbers for network {0}", networkIndex);
                             WirelessEnvironment.RequestSerialNumbers();
                         } while (refreshUi(remainingRetries--));
                         // Copied into a local so the lambda captures this iteration's value, not
                         // the loop variable.
-                        byte network = activeNetwork2;
+                        byte network = networkIndex;
                         ViewModel.dispatcher.Invoke(() => ViewModel.ViewCommands.RecalculateColumnWidths(ViewModel.page, network));
 
-                        Log.Debug("Requests for network {0} finished", activeNetwork2);
+                        Log.Debug("Requests for network {0} finished", networkIndex);
                     }
                 }
                 catch (Exception ex)
@@ -245,7 +245,7 @@ namespace Quaratro.Flash.ViewModels.Settings.Devices
                 }
                 finally
                 {
-                    WirelessEnvironment.ActiveNetwork = activeNetwork;
+                    WirelessEnvironment.ActiveNetwork = savedActiveNetwork;
                     ViewModel.ViewCommands.CursorNormal();
                 }
             }
@@ -301,10 +301,10 @@ namespace Quaratro.Flash.ViewModels.Settings.Devices
 
             private void setCellExecute(byte newNetwork)
             {
-                // 255 means no network has been selected yet; otherwise channels are requested
+                // NoNetwork means no network has been selected yet; otherwise channels are requested
                 // once more for the old network before switching.
                 if (newNetwork != WirelessEnvironment.ActiveNetwork 
-                    && WirelessEnvironment.ActiveNetwork != 255)
+                    && WirelessEnvironment.ActiveNetwork != WirelessEnvironment.NoNetwork)
                 {
                     WirelessEnvironment.RequestChannels();
                     refreshUi(0);
