@@ -47,7 +47,7 @@ namespace Quaratro.Flash.Controls
 										// Switch between edit mode of the ListView
 										bool inEditMode = _parentListView.Tag != null && (ListViewTags)_parentListView.Tag == ListViewTags.InEditMode;
 										// Switch edit mode of the ListViewItem
-										bool itemInEditMode = (bool)_parentListViewItem.IsKeyboardFocusWithin;
+										bool itemInEditMode = _parentListViewItem.IsKeyboardFocusWithin;
 										// Make sure that the edit feature is done properly (if the mouse is outside the ListView area)
 										if (inEditMode && !_parentListView.IsKeyboardFocusWithin) {
 											// Clear edit mode loosly fixing the scenario where the user clicks the list item before clicking outside the list

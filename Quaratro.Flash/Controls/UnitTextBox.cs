@@ -257,10 +257,10 @@ namespace Quaratro.Flash.Controls
         }
 
         /// <summary>
-        /// Returns a float despite the name. An empty group or a bare "." or "," gives 0, and a
+        /// Returns the group as a float. An empty group or a bare "." or "," gives 0, and a
         /// comma is read as a decimal point.
         /// </summary>
-        private static float groupToInt(string g)
+        private static float groupToFloat(string g)
         {
             if (g.Length != 0)
             {
@@ -426,7 +426,7 @@ namespace Quaratro.Flash.Controls
             /// </summary>
             public string Render(Match m, out int selected, bool useSingleCharacterFraction)
             {
-                var sb = "";
+                var rendered = "";
                 selected = 0;
                 // Insertion stays on only while the groups to the right are empty. The first typed
                 // group, working from the right, ends it, so completions are added only after the
@@ -457,8 +457,8 @@ namespace Quaratro.Flash.Controls
                                     // Group 1 is always the integer part, for example "19,5" gives
                                     // "19.500" and "20" gives "20.00" (the separator comes from
                                     // the format culture).
-                                    format = groupToInt(m.Groups[1].Value) < 20 ? "{0:.000}" : "{0:.00}";
-                                    oResult = groupToInt(g);
+                                    format = groupToFloat(m.Groups[1].Value) < 20 ? "{0:.000}" : "{0:.00}";
+                                    oResult = groupToFloat(g);
                                     break;
                                 default:
                                     oResult = g;
@@ -587,7 +587,7 @@ namespace Quaratro.Flash.Controls
                             break;
                         case RenderCase.Integer:
                         case RenderCase.Fraction:
-                            oResult = groupToInt(g);
+                            oResult = groupToFloat(g);
                             break;
                         case RenderCase.Literal:
                             oResult = null;
@@ -612,9 +612,9 @@ namespace Quaratro.Flash.Controls
                             }
                         }
                     }
-                    sb = concat + sb;
+                    rendered = concat + rendered;
                 }
-                return sb;
+                return rendered;
             }
 
             public bool DoFormat(UnitTextBox utb, string s)

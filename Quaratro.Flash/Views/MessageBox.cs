@@ -42,14 +42,14 @@ namespace Quaratro.Flash.Views {
 			ex = exception;
 			string logMessage = "";
 			while(ex != null) {
-				string lantern = string.Format(
+				string levelEntry = string.Format(
 					  CultureInfo.InvariantCulture
 					, "Exception Level {0}:\n\n{1}\n\n{2}"
 					, level++
 					, Utilities.GetMessage(ex)
 					, ex.StackTrace
 				);
-				lantern.AddAsLineTo(ref logMessage);
+				levelEntry.AddAsLineTo(ref logMessage);
 				ex = ex.InnerException;
 			}///while_not_end
 			// Fatal messages log as Critical, all others as Error.
@@ -72,7 +72,7 @@ namespace Quaratro.Flash.Views {
 
 		public static bool? Show(string s, MessageBoxKind kind, bool isUsingRichText) {
 			// The dialog is created on the application dispatcher, as windows must be.
-			var dlg = (WindowMessageBox)Application.Current.Dispatcher.Invoke(new Func<WindowMessageBox>(() => new WindowMessageBox(s, kind, isUsingRichText)));
+			var dlg = Application.Current.Dispatcher.Invoke(new Func<WindowMessageBox>(() => new WindowMessageBox(s, kind, isUsingRichText)));
 			// While the main window is minimized, a caller on another thread waits until
 			// DisplayEvent is signalled before showing the dialog; on the window's own thread,
 			// which alone signals it, the dialog is shown at once.
@@ -83,8 +83,7 @@ namespace Quaratro.Flash.Views {
 
 			// Shows the dialog on the application dispatcher so callers on other threads can use
 			// it.
-			var retVal = (bool?)Application.Current.Dispatcher.Invoke(new Func<bool?>(dlg.ShowDialog));
-			return retVal;
+			return Application.Current.Dispatcher.Invoke(new Func<bool?>(dlg.ShowDialog));
 		}
 
 		/// <summary>

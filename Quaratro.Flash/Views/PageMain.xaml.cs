@@ -61,7 +61,7 @@ namespace Quaratro.Flash.Views
                     // The splash is closed through its own Dispatcher because it may run on
                     // another thread. Clearing the reference afterwards means it is closed only
                     // once.
-                    Main.Splash.Dispatcher.Invoke((Action)(() => Main.Splash.Close()));
+                    Main.Splash.Dispatcher.Invoke(() => Main.Splash.Close());
                     Main.Splash = null;
                 }
             }
@@ -114,7 +114,7 @@ namespace Quaratro.Flash.Views
             {
                 // Hit-test under the mouse, then walk up the visual tree to the ListBox. Only a
                 // click on the item that is already selected clears the selection.
-                if (lbo.InputHitTest(e.MouseDevice.GetPosition((IInputElement)lbo))
+                if (lbo.InputHitTest(e.MouseDevice.GetPosition(lbo))
                     is DependencyObject d)
                 {
                     while (d != null && d != lbo)

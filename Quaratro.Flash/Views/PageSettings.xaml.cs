@@ -52,7 +52,7 @@ namespace Quaratro.Flash.Views
 				// The page name comes from the button name minus its first three characters, e.g.
 				// "btnLogging" opens "Views/Settings/PageLogging.xaml"; a button renamed without
 				// this prefix navigates to a wrong page.
-				frmSettings.NavigationService.Navigate(new Uri(String.Format(CultureInfo.InvariantCulture, "Views/Settings/Page{0}.xaml", ((System.Windows.Controls.Primitives.ButtonBase)sender).Name.Substring(3)), UriKind.Relative));
+				frmSettings.NavigationService.Navigate(new Uri(String.Format(CultureInfo.InvariantCulture, "Views/Settings/Page{0}.xaml", btn.Name.Substring(3)), UriKind.Relative));
 			}
 			else
 				btn.IsChecked = true;

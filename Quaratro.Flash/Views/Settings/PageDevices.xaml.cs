@@ -64,8 +64,8 @@ namespace Quaratro.Flash.Views.Settings {
 
 		private void btnSerialAdd_Click(object sender, RoutedEventArgs e) {
 			// The new COM scale takes the port number from the view model as its network id.
-			byte b = viewModel.GetAvailablePort();
-			viewModel.SerialDevices.Add(new Device(DeviceTypeEnum.Scale, b, true));
+			byte port = viewModel.GetAvailablePort();
+			viewModel.SerialDevices.Add(new Device(DeviceTypeEnum.Scale, port, true));
 		}
 
 		/// <summary>

@@ -41,12 +41,12 @@ namespace Quaratro.Flash.Views.Settings.General
 
                 // A combo box attribute wins over every other attribute and over the property
                 // type. Its items come from another Configuration property.
-                var comboBox = customAttributes.FirstOrDefault(a => a is GuiComboBoxAttribute) as GuiComboBoxAttribute;
-                if (comboBox != null)
+                var comboBoxAttribute = customAttributes.FirstOrDefault(a => a is GuiComboBoxAttribute) as GuiComboBoxAttribute;
+                if (comboBoxAttribute != null)
                 {
                     var combo = new ComboBox();
-                    BindingOperations.SetBinding(combo, ItemsControl.ItemsSourceProperty, new Binding(string.Format(CultureInfo.InvariantCulture, "Configuration.{0}", comboBox.PropertyName)));
-                    combo.SelectedValuePath = comboBox.ValuePropertyName;
+                    BindingOperations.SetBinding(combo, ItemsControl.ItemsSourceProperty, new Binding(string.Format(CultureInfo.InvariantCulture, "Configuration.{0}", comboBoxAttribute.PropertyName)));
+                    combo.SelectedValuePath = comboBoxAttribute.ValuePropertyName;
                     element = combo;
                     dependencyProperty = Selector.SelectedValueProperty;
                 }
