@@ -144,8 +144,7 @@ namespace Quaratro.Flash.SetupActions
         {
             get
             {
-                string folder = Context.Parameters["targ"];
-                return folder;
+                return Context.Parameters["targ"];
             }
         }
 

@@ -99,23 +99,23 @@ namespace Quaratro.Flash
         /// Rejects an empty, relative or missing folder, then proves create and append access by
         /// making and deleting a test file.
         /// </summary>
-        private static void folderReadWriteCheck(string val)
+        private static void folderReadWriteCheck(string folder)
         {
-            if (string.IsNullOrEmpty(val))
+            if (string.IsNullOrEmpty(folder))
             {
                 throw new QuaratroException(Resources.LoggingConfiguration_folderReadWriteCheck_You_must_specify_a_folder_, true);
             }
-            if (!Path.IsPathRooted(val))
+            if (!Path.IsPathRooted(folder))
             {
-                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck___0___is_not_an_absolute_path_, val), true);
+                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck___0___is_not_an_absolute_path_, folder), true);
             }
-            if (!Directory.Exists(val))
+            if (!Directory.Exists(folder))
             {
-                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck___0___is_not_an_existing_folder_, val), true);
+                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck___0___is_not_an_existing_folder_, folder), true);
             }
             // A fixed file name is used; if it already exists in the folder, CreateText truncates
             // it and the finally block deletes it.
-            var testFile = val + "\\TestFile98765Random.xxx";
+            var testFile = folder + "\\TestFile98765Random.xxx";
             try
             {
                 using (File.CreateText(testFile))
@@ -124,7 +124,7 @@ namespace Quaratro.Flash
             }
             catch (Exception ex)
             {
-                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck_You_are_not_allowed_to_create_a_file_in_the_folder___0___, val), true, ex);
+                throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck_You_are_not_allowed_to_create_a_file_in_the_folder___0___, folder), true, ex);
             }
             // The finally covers only the append step, so the test file is removed whether or not
             // append works; a failed create skips it.
@@ -138,7 +138,7 @@ namespace Quaratro.Flash
                 }
                 catch (Exception ex)
                 {
-                    throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck_You_are_not_allowed_to_read_and_write_a_file_in_the_folder___0___, val), true, ex);
+                    throw new QuaratroException(String.Format(CultureInfo.InvariantCulture, Resources.LoggingConfiguration_folderReadWriteCheck_You_are_not_allowed_to_read_and_write_a_file_in_the_folder___0___, folder), true, ex);
                 }
             }
             finally 

@@ -29,10 +29,10 @@ namespace Quaratro.Flash.EmrInterface {
 			// Reflection-only loads do not resolve referenced assemblies by themselves, so without
 			// this handler GetTypes in AddAssembly fails on any module that references another
 			// assembly. Each new engine adds one more subscription.
-			AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += CurrentDomain_AssemblyResolve;
+			AppDomain.CurrentDomain.ReflectionOnlyAssemblyResolve += CurrentDomain_ReflectionOnlyAssemblyResolve;
 		}
 
-		static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args) {
+		static Assembly CurrentDomain_ReflectionOnlyAssemblyResolve(object sender, ResolveEventArgs args) {
 			// Loads the dependency by its display name into the reflection-only context.
 			return Assembly.ReflectionOnlyLoad(args.Name);
 		}
@@ -201,12 +201,12 @@ namespace Quaratro.Flash.EmrInterface {
 			foreach(ZipEntry zipEntry in zf) {
 				byte[] buffer = new byte[4096]; // 4K is optimum
 
-				var name = Path.Combine(newModuleFolder, zipEntry.Name).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+				var entryPath = Path.Combine(newModuleFolder, zipEntry.Name).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 				// Rejects entries that resolve outside the new folder, such as "..\x.dll".
-				if(!Path.GetFullPath(name).StartsWith(moduleFolderRoot, StringComparison.OrdinalIgnoreCase)) {
+				if(!Path.GetFullPath(entryPath).StartsWith(moduleFolderRoot, StringComparison.OrdinalIgnoreCase)) {
 					throw new QuaratroException("This is not a valid integration module package.");
 				}
-				var directory = Path.GetDirectoryName(name);
+				var directory = Path.GetDirectoryName(entryPath);
 				if(!string.IsNullOrEmpty(directory)) {
 					Directory.CreateDirectory(directory);
 				}
@@ -218,11 +218,11 @@ namespace Quaratro.Flash.EmrInterface {
 				// wins.
 				if(zipEntry.Name.EndsWith(".sem.dll")) {
 					// This file describes what modules are in this package
-					descriptorFilePath = name;
+					descriptorFilePath = entryPath;
 				}
 
 				using(var entryStream = zf.GetInputStream(zipEntry))
-				using(var destinationStream = File.Create(name)) {
+				using(var destinationStream = File.Create(entryPath)) {
 					StreamUtils.Copy(entryStream, destinationStream, buffer);
 				}
 			}
